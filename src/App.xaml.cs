@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SOLSALIO
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,103 @@
+using Microsoft.Win32.SafeHandles;
+using SOLSALIO;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using Xunit;
+
+namespace SOLSALIO.Tests
+{
+    /// <summary>
+    /// The live-input job: FWGetDeviceState reads a wheel's FileStreamDeviceData and hands each
+    /// report to recvDataRaw, as MainWindow joins them.
+    /// </summary>
+    public class FWGetDeviceStateTests
+    {
+        private const int ReportLength = 30;
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+
+        /// <summary>
+        /// The wheel's input stream is the read end of an anonymous pipe, so a read blocks until a
+        /// report is written, as a device's does.
+        /// </summary>
+        private sealed class PipeWheel : IDisposable
+        {
+            private readonly AnonymousPipeServerStream m_writer = new AnonymousPipeServerStream(PipeDirection.Out);
+            public readonly FWheel Wheel = new FWheel();
+            public readonly List<byte[]> Reports = new List<byte[]>();
+            public readonly SemaphoreSlim Received = new SemaphoreSlim(0);
+
+            public PipeWheel(FW_FILTER_USB_WHEELTYPE wheelType)
+            {
+                Wheel.WheelType = wheelType;
+                Wheel.Capabilities = new Win32.HIDP_CAPS { InputReportByteLength = ReportLength };
+                SafeFileHandle readEnd = new SafeFileHandle(m_writer.ClientSafePipeHandle.DangerousGetHandle(), false);
+                Wheel.FileStreamDeviceData = new FileStream(readEnd, FileAccess.Read, ReportLength);
+            }
+
+            public void OnReport(ref byte[] report)
+            {
+                lock (Reports)
+                {
+                    Reports.Add(report);
+                }
+                Received.Release();
+            }
+
+            public void Write(byte first)
+            {
+                byte[] report = new byte[ReportLength];
+                report[0] = first;
+                m_writer.Write(report, 0, report.Length);
+                m_writer.Flush();
+            }
+
+            public void Dispose()
+            {
+                m_writer.Dispose();
+            }
+        }
+
+        [Fact]
+        public void CsleWheelRearmsAndDeliversEveryReportInOrder()
+        {
+            using (PipeWheel pipe = new PipeWheel(FW_FILTER_USB_WHEELTYPE.CSLE))
+            {
+                FWGetDeviceState state = new FWGetDeviceState(pipe.Wheel, true);
+                state.recvDataRaw += pipe.OnReport;
+
+                pipe.Write(1);
+                pipe.Write(2);
+
+                Assert.True(pipe.Received.Wait(Timeout));
+                Assert.True(pipe.Received.Wait(Timeout));
+                Assert.Equal(new byte[] { 1, 2 }, new[] { pipe.Reports[0][0], pipe.Reports[1][0] });
+                Assert.All(pipe.Reports, r => Assert.Equal(ReportLength, r.Length));
+                state.CleanUp();
+            }
+        }
+
+        [Fact]
+        public void OtherWheelDeliversOneReportPerRead()
+        {
+            using (PipeWheel pipe = new PipeWheel(FW_FILTER_USB_WHEELTYPE.CSL))
+            {
+                FWGetDeviceState state = new FWGetDeviceState(pipe.Wheel, true);
+                state.recvDataRaw += pipe.OnReport;
+
+                pipe.Write(1);
+                Assert.True(pipe.Received.Wait(Timeout));
+                // No read is pending now, so the second report waits in the pipe.
+                pipe.Write(2);
+                Assert.False(pipe.Received.Wait(TimeSpan.FromMilliseconds(500)));
+
+                Assert.True(state.ReadInputFromDevice());
+                Assert.True(pipe.Received.Wait(Timeout));
+                Assert.Equal(new byte[] { 1, 2 }, new[] { pipe.Reports[0][0], pipe.Reports[1][0] });
+                state.CleanUp();
+            }
+        }
+    }
+}
