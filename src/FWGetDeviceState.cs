@@ -99,13 +99,22 @@ namespace SOLSALIO
                     }
                 }
             }
+            catch (IOException)
+            {
+                // The read of a removed device fails here: tell the listeners and stop reading.
+                if (deviceDisconnected != null)
+                {
+                    deviceDisconnected();
+                }
+                return;
+            }
             catch (Exception)
             {
             }
             inBuffer = null;
 
-            // Checked again because CleanUp may run while the callback is in progress. Exceptions
-            // above are swallowed so that the re-arm below still runs.
+            // Checked again because CleanUp may run while the callback is in progress. Other
+            // exceptions above are swallowed so that the re-arm below still runs.
             if (m_FWheel == null)
                 return;
             if (m_FWheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSW ||

@@ -603,6 +603,7 @@ namespace SOLSALIO
         private void btnSetDefaultButtonSetting_Click(object sender, RoutedEventArgs e)
         {
             MouseSettingss = new byte[14] { 1, 1, 0, 128, 3, 32, 255, 0, 255, 0, 24, 25, 255, 15 };
+            showMouseSetting();
         }
 
         private void btnWheel7SegmentDisplayTest_Click(object sender, RoutedEventArgs e)
@@ -612,12 +613,12 @@ namespace SOLSALIO
 
         private void btnWheelBaseGswLedTest_Click(object sender, RoutedEventArgs e)
         {
-
+            fw.WheelBaseGswLedTest();
         }
 
         private void btnWheelCenterCalibration_Click(object sender, RoutedEventArgs e)
         {
-
+            fw.WheelCenterCalibration();
         }
 
         private void btnWheelFFBTest_Click(object sender, RoutedEventArgs e)
@@ -642,6 +643,7 @@ namespace SOLSALIO
             // offset - 1 is the loop index. The last matching wheel in the list wins.
             foreach (var wheel in m_WheelMap.WheelList)
             {
+                lstWheels.Items.Add(wheel.WheelName);
 
                 if (wheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSWV2 || wheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSLE)
                 {
@@ -661,6 +663,14 @@ namespace SOLSALIO
                 SETTINGS = new SOLSALIO.Pages.SETTINGS(fw, this);
                 menu = new SOLSALIO.Pages.TuningMenu(fw);
                 Update = new Pages.Update(fw);
+                funcationTest.btnWheelFFBTest.Click += btnWheelFFBTest_Click;
+                funcationTest.btnWheelRevLedTest.Click += btnWheelRevLedTest_Click;
+                funcationTest.btnWheelVibrationTest.Click += btnWheelVibrationTest_Click;
+                funcationTest.btnWheel7SegmentDisplayTest.Click += btnWheel7SegmentDisplayTest_Click;
+                funcationTest.btnWheelBaseGswLedTest.Click += btnWheelBaseGswLedTest_Click;
+                SETTINGS.btnWheelCenterCalibration.Click += btnWheelCenterCalibration_Click;
+                menu.btnSaveWheelAngle.Click += btnSaveWheelAngle_Click;
+                Mousesettings.btnSetDefaultButtonSetting.Click += btnSetDefaultButtonSetting_Click;
                 // The trackbar maximum must equal iWheelRotation for the angle offset in
                 // tmrPoll_Tick to fit.
                 SETTINGS.trackBarSteerVal.Value = (double)iWheelRotation;

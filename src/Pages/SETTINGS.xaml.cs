@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 
 namespace SOLSALIO.Pages
@@ -7,9 +8,27 @@ namespace SOLSALIO.Pages
     /// </summary>
     public partial class SETTINGS : UserControl
     {
+        private FWheel fw;
+        private bool bHShifterCalibrationStarted = false;
+
         public SETTINGS(FWheel fw, MainWindow mainWindow)
         {
             InitializeComponent();
+            this.fw = fw;
+        }
+
+        private void btnHShifterCalibration_Click(object sender, RoutedEventArgs e)
+        {
+            // The first click starts the calibration; each later click moves it to the next step.
+            if (bHShifterCalibrationStarted)
+            {
+                fw.HShifterCalibrationNext();
+            }
+            else
+            {
+                fw.HShifterCalibrationBegin();
+                bHShifterCalibrationStarted = true;
+            }
         }
     }
 }

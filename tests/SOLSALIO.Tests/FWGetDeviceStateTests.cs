@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace SOLSALIO.Tests
@@ -97,6 +98,69 @@ namespace SOLSALIO.Tests
                 Assert.True(pipe.Received.Wait(Timeout));
                 Assert.Equal(new byte[] { 1, 2 }, new[] { pipe.Reports[0][0], pipe.Reports[1][0] });
                 state.CleanUp();
+            }
+        }
+
+        /// <summary>
+        /// A stream whose reads complete at once and fail in EndRead with an IOException, as a
+        /// removed device's do. Reads past the second stay pending, so a re-arm shows in Reads
+        /// rather than looping.
+        /// </summary>
+        private sealed class RemovedDeviceStream : FileStream
+        {
+            public int Reads;
+
+            public RemovedDeviceStream(string path) : base(path, FileMode.Open, FileAccess.Read)
+            {
+            }
+
+            public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
+            {
+                TaskCompletionSource<int> read = new TaskCompletionSource<int>(state);
+                if (++Reads <= 2)
+                {
+                    read.SetResult(0);
+                    callback(read.Task);
+                }
+                return read.Task;
+            }
+
+            public override int EndRead(IAsyncResult asyncResult)
+            {
+                throw new IOException("The device is not connected.");
+            }
+        }
+
+        [Fact]
+        public void RemovedDeviceRaisesDisconnectedOnceAndStopsReading()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (RemovedDeviceStream stream = new RemovedDeviceStream(path))
+                {
+                    FWheel wheel = new FWheel();
+                    wheel.WheelType = FW_FILTER_USB_WHEELTYPE.CSLE;
+                    wheel.Capabilities = new Win32.HIDP_CAPS { InputReportByteLength = ReportLength };
+                    wheel.FileStreamDeviceData = stream;
+                    // The constructor's read fails before any listener is attached.
+                    FWGetDeviceState state = new FWGetDeviceState(wheel, true);
+                    int disconnected = 0;
+                    int reports = 0;
+                    state.deviceDisconnected += () => disconnected++;
+                    state.recvDataRaw += (ref byte[] report) => reports++;
+
+                    state.ReadInputFromDevice();
+
+                    Assert.Equal(1, disconnected);
+                    Assert.Equal(0, reports);
+                    Assert.Equal(2, stream.Reads);
+                    state.CleanUp();
+                }
+            }
+            finally
+            {
+                File.Delete(path);
             }
         }
     }
