@@ -45,7 +45,8 @@ namespace WindowsFormsApp1
         {
             foreach (string path in GetHidInterfacePaths())
             {
-                string hardwareId = Array.Find(m_HardwareIds, id => path.ToUpperInvariant().Contains(id));
+                string upperPath = path.ToUpperInvariant();
+                string hardwareId = Array.Find(m_HardwareIds, id => upperPath.Contains(id));
                 if (hardwareId == null)
                 {
                     continue;
