@@ -21,7 +21,8 @@ namespace SOLSALIO.Tests
 
         /// <summary>
         /// The wheel's input stream is the read end of an anonymous pipe, so a read blocks until a
-        /// report is written, as a device's does.
+        /// report is written, as a device's does. The read loop starts and its listener is attached
+        /// as MainWindow does it.
         /// </summary>
         private sealed class PipeWheel : IDisposable
         {
@@ -29,6 +30,7 @@ namespace SOLSALIO.Tests
             public readonly FWheel Wheel = new FWheel();
             public readonly List<byte[]> Reports = new List<byte[]>();
             public readonly SemaphoreSlim Received = new SemaphoreSlim(0);
+            public readonly FWGetDeviceState State;
 
             public PipeWheel(FW_FILTER_USB_WHEELTYPE wheelType)
             {
@@ -36,9 +38,11 @@ namespace SOLSALIO.Tests
                 Wheel.Capabilities = new Win32.HIDP_CAPS { InputReportByteLength = ReportLength };
                 SafeFileHandle readEnd = new SafeFileHandle(m_writer.ClientSafePipeHandle.DangerousGetHandle(), false);
                 Wheel.FileStreamDeviceData = new FileStream(readEnd, FileAccess.Read, ReportLength);
+                State = new FWGetDeviceState(Wheel, true);
+                State.recvDataRaw += OnReport;
             }
 
-            public void OnReport(ref byte[] report)
+            private void OnReport(ref byte[] report)
             {
                 lock (Reports)
                 {
@@ -57,6 +61,7 @@ namespace SOLSALIO.Tests
 
             public void Dispose()
             {
+                State.CleanUp();
                 m_writer.Dispose();
             }
         }
@@ -66,9 +71,6 @@ namespace SOLSALIO.Tests
         {
             using (PipeWheel pipe = new PipeWheel(FW_FILTER_USB_WHEELTYPE.CSLE))
             {
-                FWGetDeviceState state = new FWGetDeviceState(pipe.Wheel, true);
-                state.recvDataRaw += pipe.OnReport;
-
                 pipe.Write(1);
                 pipe.Write(2);
 
@@ -76,7 +78,6 @@ namespace SOLSALIO.Tests
                 Assert.True(pipe.Received.Wait(Timeout));
                 Assert.Equal(new byte[] { 1, 2 }, new[] { pipe.Reports[0][0], pipe.Reports[1][0] });
                 Assert.All(pipe.Reports, r => Assert.Equal(ReportLength, r.Length));
-                state.CleanUp();
             }
         }
 
@@ -85,19 +86,15 @@ namespace SOLSALIO.Tests
         {
             using (PipeWheel pipe = new PipeWheel(FW_FILTER_USB_WHEELTYPE.CSL))
             {
-                FWGetDeviceState state = new FWGetDeviceState(pipe.Wheel, true);
-                state.recvDataRaw += pipe.OnReport;
-
                 pipe.Write(1);
                 Assert.True(pipe.Received.Wait(Timeout));
                 // No read is pending now, so the second report waits in the pipe.
                 pipe.Write(2);
                 Assert.False(pipe.Received.Wait(TimeSpan.FromMilliseconds(500)));
 
-                Assert.True(state.ReadInputFromDevice());
+                Assert.True(pipe.State.ReadInputFromDevice());
                 Assert.True(pipe.Received.Wait(Timeout));
                 Assert.Equal(new byte[] { 1, 2 }, new[] { pipe.Reports[0][0], pipe.Reports[1][0] });
-                state.CleanUp();
             }
         }
 
