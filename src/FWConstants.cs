@@ -53,7 +53,7 @@ namespace SOLSALIO
         public const int CSUSB_HB_VID_PID = 0x1A930EB7;
         public const int CSUSB_GS_VID_PID = 0x1A920EB7;
         public const int CSP_VID_PID = 0x18390EB7;
-        public const int CSPV3_VID_PID = 0x1839183B;
+        public const int CSPV3_VID_PID = 0x183B0EB7;
 
         /// <summary>
         /// 0x800 is the first function code outside the range Windows reserves for its own control
