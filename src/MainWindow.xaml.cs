@@ -176,6 +176,7 @@ namespace SOLSALIO
             {
                 MessageBox.Show("驱动安装不正确！");
                 Close();
+                return;
             }
 
             m_WheelMap = new FWheelEnumerator(hWnd);
@@ -231,8 +232,8 @@ namespace SOLSALIO
             bmsg.timer_offset = (sbyte)(deviceStateRaw[15]);
             bmsg.timer_reduce_FFB_offset = (sbyte)(deviceStateRaw[16]);
             byte デバイス状態 = deviceStateRaw[29];
-            // Only bit 4 of byte 29 sets this flag. HShifter below takes the whole byte, so any
-            // other set bit makes it differ from 1.
+            // Only bit 4 of byte 29 sets this flag. HShifter below takes the byte without that
+            // bit.
             m_isFfbReductionActive = (デバイス状態 & 0x10) != 0;
 
 
@@ -373,10 +374,10 @@ namespace SOLSALIO
                 bmsg.Serirot = 0;
             }
 
-            // The whole of byte 1 is stored. Bits 4..7 of that byte are also read above as buttons
-            // 3, 4, 6 and 8.
-            bmsg.Dpad = (int)deviceStateRaw[1];
-            bmsg.HShifter = (int)deviceStateRaw[29];
+            // The D-pad is the low four bits of byte 1. Bits 4..7 of that byte are read above as
+            // buttons 3, 4, 6 and 8.
+            bmsg.Dpad = (int)(deviceStateRaw[1] & 0x0F);
+            bmsg.HShifter = (int)(deviceStateRaw[29] & ~0x10);
 
 
 
@@ -559,7 +560,8 @@ namespace SOLSALIO
                                 break;
                         }
                     }
-                    // Calibration is disabled only while the whole of byte 29 equals exactly 1.
+                    // Calibration is disabled only while byte 29, less the FFB reduction bit,
+                    // equals exactly 1.
                     if(bmsg.HShifter == 1)
                     {
                         SETTINGS.btnHShifterCalibration.IsEnabled = false;
@@ -595,9 +597,11 @@ namespace SOLSALIO
         private void btnSaveWheelAngle_Click(object sender, RoutedEventArgs e)
         {
             // Keeping the field equal to the value sent keeps XAngle scaling consistent with the
-            // device.
-            fw.UpdateWheelRotation(2);
-            iWheelRotation = 2;
+            // device, and the Settings slider keeps SaveChanges from writing the old value back.
+            iWheelRotation = (int)menu.trackBarAngle.Value;
+            fw.UpdateWheelRotation((uint)iWheelRotation);
+            SETTINGS.trackBarSteerVal.Value = iWheelRotation;
+            funcationTest.trackBarAngle.Maximum = iWheelRotation;
         }
 
         private void btnSetDefaultButtonSetting_Click(object sender, RoutedEventArgs e)
@@ -651,13 +655,13 @@ namespace SOLSALIO
                 }
                 ++offset;
             }
-            if (m_WheelMap.WheelList.Count>0)
+            if (-1 != m_indexCSLE)
             {
-                // fw and every page bind to the first listed wheel, whatever m_indexCSLE holds.
-                // With an empty list, the pages stay null.
-                fw = m_WheelMap.WheelList[0];
+                // fw and every page bind to the wheel whose reports are shown. With no matching
+                // wheel, the pages stay null.
+                fw = m_WheelMap.WheelList[m_indexCSLE];
                 fw.GetParaM();
-                iWheelRotation = (int)(m_WheelMap.WheelList[0].WheelRotation);
+                iWheelRotation = (int)(m_WheelMap.WheelList[m_indexCSLE].WheelRotation);
                 funcationTest = new SOLSALIO.Pages.FuncationTest(fw);
                 Mousesettings = new SOLSALIO.Pages.Mousesettings(fw);
                 SETTINGS = new SOLSALIO.Pages.SETTINGS(fw, this);
@@ -773,7 +777,7 @@ namespace SOLSALIO
             // range.
             iWheelRotation = (int)SETTINGS.trackBarSteerVal.Value;
             fw.UpdateWheelRotation((uint)iWheelRotation);
-            menu.trackBarAngle.Maximum = iWheelRotation;
+            funcationTest.trackBarAngle.Maximum = iWheelRotation;
 
             if (SETTINGS.chkCombinedPedals.IsChecked == true) CombinedPedals = 1; else CombinedPedals = 0;
             fw.UpdateCombinedPedals(CombinedPedals);
