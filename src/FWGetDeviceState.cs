@@ -36,9 +36,11 @@ namespace SOLSALIO
 
         public bool ReadInputFromDevice()
         {
-            if (m_FWheel == null)
+            // A local copy, so that a CleanUp on another thread can't null it between uses.
+            FWheel fw = m_FWheel;
+            if (fw == null)
                 return false;
-            int inputReportLength = m_FWheel.Capabilities.InputReportByteLength;
+            int inputReportLength = fw.Capabilities.InputReportByteLength;
             if (inputReportLength <= 0)
                 return false;
 
@@ -47,17 +49,17 @@ namespace SOLSALIO
             byte[] inBuffer = new byte[inputReportLength];
 
             bool bret = false;
-            if (m_FWheel.FileStreamDeviceData.CanRead)
+            if (fw.FileStreamDeviceData.CanRead)
             {
                 try
                 {
                     // non-blocking, overlap read.
-                    m_FWheel.FileStreamDeviceData.BeginRead(inBuffer, 0, inBuffer.Length, GetInputReportData, inBuffer);
+                    fw.FileStreamDeviceData.BeginRead(inBuffer, 0, inBuffer.Length, GetInputReportData, inBuffer);
                     bret = true;
                 }
                 catch (IOException)
                 {
-                    bret = true;
+                    bret = false;
                 }
             }
             else
@@ -115,11 +117,12 @@ namespace SOLSALIO
 
             // Checked again because CleanUp may run while the callback is in progress. Other
             // exceptions above are swallowed so that the re-arm below still runs.
-            if (m_FWheel == null)
+            FWheel fw = m_FWheel;
+            if (fw == null)
                 return;
-            if (m_FWheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSW ||
-                m_FWheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSWV2 ||
-                m_FWheel.WheelType == FW_FILTER_USB_WHEELTYPE.CSLE)
+            if (fw.WheelType == FW_FILTER_USB_WHEELTYPE.CSW ||
+                fw.WheelType == FW_FILTER_USB_WHEELTYPE.CSWV2 ||
+                fw.WheelType == FW_FILTER_USB_WHEELTYPE.CSLE)
             {
                 ReadInputFromDevice();
             }
