@@ -269,7 +269,7 @@ namespace SOLSALIO
         {
             if (!(m_RegistryHardwareKeyName == ""))
             {
-                RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
                 m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue("WheelRotation"));
             }
         }
@@ -285,7 +285,7 @@ namespace SOLSALIO
             {
                 return;
             }
-            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
+            using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
             m_iRimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
             m_iWheelType = (FW_FILTER_USB_WHEELTYPE)registryKey.GetValue("WheelType");
             m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue("WheelRotation"));
@@ -477,8 +477,8 @@ namespace SOLSALIO
                 uint bytesReturned = 0u;
                 result = Win32.DeviceIoControl(deviceHandle, FWConstants.IOCTL_FW_FILTER_USB_REGISTRY_SETTINGS_RELOAD, IntPtr.Zero, 0u, IntPtr.Zero, 0u, ref bytesReturned, IntPtr.Zero);
                 CDORelease();
-                deviceHandle.Close();
             }
+            deviceHandle.Close();
             return result;
         }
 
@@ -506,9 +506,9 @@ namespace SOLSALIO
                     m_RegistryHardwareKeyName = str;
                 }
                 CDORelease();
-                deviceHandle.Close();
                 Marshal.FreeHGlobal(intPtr);
             }
+            deviceHandle.Close();
             return result;
         }
 
@@ -584,7 +584,8 @@ namespace SOLSALIO
         {
             if (!(m_RegistryHardwareKeyName == ""))
             {
-                Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true).SetValue(sValueName, iValue);
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
+                registryKey.SetValue(sValueName, iValue);
             }
         }
 
@@ -596,7 +597,8 @@ namespace SOLSALIO
         {
             if (!(m_RegistryHardwareKeyName == ""))
             {
-                Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true).SetValue("WheelRotation", iValue);
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
+                registryKey.SetValue("WheelRotation", iValue);
                 ControlDeviceRegistryReload();
             }
         }
@@ -799,7 +801,8 @@ namespace SOLSALIO
             }
             try
             {
-                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName).GetValue("RimType");
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
+                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
                 if (m_iRimType != fW_FILTER_USB_RIMTYPE)
                 {
                     RetrieveSettingsFromRegistry();
@@ -829,7 +832,8 @@ namespace SOLSALIO
             }
             try
             {
-                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName).GetValue("RimType");
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
+                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
                 if (m_iRimType != fW_FILTER_USB_RIMTYPE)
                 {
                     return true;
@@ -856,7 +860,8 @@ namespace SOLSALIO
         {
             if (!(m_RegistryHardwareKeyName == ""))
             {
-                Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true).SetValue(sValueName, iValue);
+                using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
+                registryKey.SetValue(sValueName, iValue);
             }
         }
 
