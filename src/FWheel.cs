@@ -30,7 +30,7 @@ namespace SOLSALIO
 
         protected FileStream m_fileStreamDeviceData;
 
-        protected nint m_hDeviceHandle;
+        protected nint m_hDeviceNotificationHandle;
 
         protected string m_strSymbolicLinkName;
 
@@ -176,11 +176,11 @@ namespace SOLSALIO
         {
             get
             {
-                return m_hDeviceHandle;
+                return m_hDeviceNotificationHandle;
             }
             set
             {
-                m_hDeviceHandle = value;
+                m_hDeviceNotificationHandle = value;
             }
         }
 
@@ -292,7 +292,7 @@ namespace SOLSALIO
             m_CombinedPedals = Convert.ToUInt32(registryKey.GetValue("CombinedPedals"));
             m_MSS2TSP = Convert.ToUInt32(registryKey.GetValue("ShifterPaddlesAs2GS"));
             m_MouseSetting = (byte[])registryKey.GetValue("CSWRBMWMouseSettings");
-            string text = "";
+            string rimName = "";
             // Only some cases assign m_iWheelModel. For PWC4, PWTS, PWGT2, PWGT3RSV2, CSRE,
             // UNKNOWN and the CSW-family Stock rim, the model keeps whatever value it held before.
             // A type not listed here leaves WheelName unchanged too.
@@ -326,18 +326,18 @@ namespace SOLSALIO
                     switch (m_iRimType)
                     {
                         case FW_FILTER_USB_RIMTYPE.CSRESTOCK:
-                            text = "Stock";
+                            rimName = "Stock";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSRERBMW:
-                            text = "BMW";
+                            rimName = "BMW";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSREFORM:
-                            text = "Formula";
+                            rimName = "Formula";
                             break;
                     }
-                    // A CSRE rim other than the three listed leaves text empty, which gives the
+                    // A CSRE rim other than the three listed leaves rimName empty, which gives the
                     // name "CSRE()".
-                    m_WheelName = "CSRE(" + text + ")";
+                    m_WheelName = "CSRE(" + rimName + ")";
                     break;
                 case FW_FILTER_USB_WHEELTYPE.CSR:
                     m_WheelName = "CSR";
@@ -354,54 +354,54 @@ namespace SOLSALIO
                         case FW_FILTER_USB_RIMTYPE.UNINITIALIZED:
                         case FW_FILTER_USB_RIMTYPE.UNKNOWN:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_NO_RIM;
-                            text = "?";
+                            rimName = "?";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRBMW:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_BMW;
-                            text = "BMW";
+                            rimName = "BMW";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRFORM:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_FORMULA;
-                            text = "Formula";
+                            rimName = "Formula";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRPORSCHE:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_PORSCHE;
-                            text = "Porsche";
+                            rimName = "Porsche";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRUH:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_UH;
-                            text = "Universal Hub";
+                            rimName = "Universal Hub";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRUHX:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_UHX;
-                            text = "Universal Hub XB1";
+                            rimName = "Universal Hub XB1";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWCSL:
                             m_iWheelModel = FW_DEVICE_MODEL.CSW_CSL_RP1X;
-                            text = "CSL RP1X";
+                            rimName = "CSL RP1X";
                             break;
                         case FW_FILTER_USB_RIMTYPE.CSWRSTOCK:
-                            text = "Stock";
+                            rimName = "Stock";
                             break;
                         default:
-                            text = "No Rim";
+                            rimName = "No Rim";
                             break;
                     }
                     if (m_iWheelType == FW_FILTER_USB_WHEELTYPE.CSW)
                     {
-                        m_WheelName = "CSW (" + text + ")";
+                        m_WheelName = "CSW (" + rimName + ")";
                     }
                     else if (m_iWheelType == FW_FILTER_USB_WHEELTYPE.CSWV2)
                     {
-                        m_WheelName = "CSWV2 (" + text + ")";
+                        m_WheelName = "CSWV2 (" + rimName + ")";
                     }
                     else if (m_iWheelType == FW_FILTER_USB_WHEELTYPE.CSL)
                     {
-                        m_WheelName = "CSL (" + text + ")";
+                        m_WheelName = "CSL (" + rimName + ")";
                     }
                     else if (m_iWheelType == FW_FILTER_USB_WHEELTYPE.CSLE)
                     {
-                        m_WheelName = "CSLE (" + text + ")";
+                        m_WheelName = "CSLE (" + rimName + ")";
                     }
                     break;
                 case FW_FILTER_USB_WHEELTYPE.UNKNOWN:
@@ -493,20 +493,19 @@ namespace SOLSALIO
             SafeFileHandle deviceHandle = Win32.CreateFile("\\\\.\\FWFilterUsb", 3221225472u, 0u, IntPtr.Zero, 3u, 128u, 0u);
             if (CDOAcquire())
             {
-                FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET fW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET = default(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET);
+                FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET keyNameInfo = default(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET);
                 // The unmanaged buffer is sized to the struct and used only as the output buffer.
                 // The input buffer is empty.
-                nint intPtr = Marshal.AllocHGlobal(Marshal.SizeOf(fW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET));
-                Marshal.StructureToPtr(fW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET, intPtr, fDeleteOld: true);
+                nint outBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(keyNameInfo));
+                Marshal.StructureToPtr(keyNameInfo, outBuffer, fDeleteOld: true);
                 uint bytesReturned = 0u;
-                result = Win32.DeviceIoControl(deviceHandle, FWConstants.IOCTL_FW_FILTER_USB_REGISTRY_HARDWARE_KEYNAME_GET, IntPtr.Zero, 0u, intPtr, (uint)Marshal.SizeOf(fW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET), ref bytesReturned, IntPtr.Zero);
+                result = Win32.DeviceIoControl(deviceHandle, FWConstants.IOCTL_FW_FILTER_USB_REGISTRY_HARDWARE_KEYNAME_GET, IntPtr.Zero, 0u, outBuffer, (uint)Marshal.SizeOf(keyNameInfo), ref bytesReturned, IntPtr.Zero);
                 if (result)
                 {
-                    string str = ((FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET)Marshal.PtrToStructure(intPtr, typeof(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET))).Name.Substring("\\REGISTRY\\MACHINE\\".Length);
-                    m_RegistryHardwareKeyName = str;
+                    m_RegistryHardwareKeyName = ((FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET)Marshal.PtrToStructure(outBuffer, typeof(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET))).Name.Substring("\\REGISTRY\\MACHINE\\".Length);
                 }
                 CDORelease();
-                Marshal.FreeHGlobal(intPtr);
+                Marshal.FreeHGlobal(outBuffer);
             }
             deviceHandle.Close();
             return result;
@@ -537,19 +536,18 @@ namespace SOLSALIO
                 return false;
             }
             uint lpNumberOfBytesWritten = 0u;
-            int num = 8;
-            nint intPtr = Marshal.AllocHGlobal(num);
-            Marshal.WriteByte(intPtr, 0, Byte1);
-            Marshal.WriteByte(intPtr, 1, Byte2);
-            Marshal.WriteByte(intPtr, 2, Byte3);
-            Marshal.WriteByte(intPtr, 3, Byte4);
-            Marshal.WriteByte(intPtr, 4, Byte5);
-            Marshal.WriteByte(intPtr, 5, Byte6);
-            Marshal.WriteByte(intPtr, 6, Byte7);
-            Marshal.WriteByte(intPtr, 7, Byte8);
-            bool result = Win32.WriteFile(m_DeviceHandleWrite, intPtr, (uint)num, ref lpNumberOfBytesWritten, IntPtr.Zero);
-            Marshal.FreeHGlobal(intPtr);
-            intPtr = IntPtr.Zero;
+            int commandLength = 8;
+            nint buffer = Marshal.AllocHGlobal(commandLength);
+            Marshal.WriteByte(buffer, 0, Byte1);
+            Marshal.WriteByte(buffer, 1, Byte2);
+            Marshal.WriteByte(buffer, 2, Byte3);
+            Marshal.WriteByte(buffer, 3, Byte4);
+            Marshal.WriteByte(buffer, 4, Byte5);
+            Marshal.WriteByte(buffer, 5, Byte6);
+            Marshal.WriteByte(buffer, 6, Byte7);
+            Marshal.WriteByte(buffer, 7, Byte8);
+            bool result = Win32.WriteFile(m_DeviceHandleWrite, buffer, (uint)commandLength, ref lpNumberOfBytesWritten, IntPtr.Zero);
+            Marshal.FreeHGlobal(buffer);
             return result;
         }
 
@@ -611,18 +609,18 @@ namespace SOLSALIO
         /// </summary>
         public void WheelRevLedTest()
         {
-            int num = 9;
-            ushort num2 = 0;
-            for (int num3 = num - 1; num3 >= 0; num3--)
+            int ledCount = 9;
+            ushort ledMask = 0;
+            for (int led = ledCount - 1; led >= 0; led--)
             {
-                ushort num4 = (ushort)(1 << num3);
-                num2 |= num4;
-                byte byte6 = (byte)(num2 & 0xFF);
-                byte byte7 = (byte)(num2 >> 8);
-                SendCommand(0, 248, 9, 8, byte7, byte6, 0, 0);
+                ushort ledBit = (ushort)(1 << led);
+                ledMask |= ledBit;
+                byte lowByte = (byte)(ledMask & 0xFF);
+                byte highByte = (byte)(ledMask >> 8);
+                SendCommand(0, 248, 9, 8, highByte, lowByte, 0, 0);
                 Thread.Sleep(50);
             }
-            // The blink sends 255, 255 but leaves num2 alone, so the clearing loop below starts
+            // The blink sends 255, 255 but leaves ledMask alone, so the clearing loop below starts
             // from 0x1FF.
             for (int i = 0; i < 3; i++)
             {
@@ -634,13 +632,13 @@ namespace SOLSALIO
                 Thread.Sleep(150);
             }
             Thread.Sleep(200);
-            for (int j = 0; j < num; j++)
+            for (int j = 0; j < ledCount; j++)
             {
-                ushort num5 = (ushort)(1 << j);
-                num2 = (ushort)(num2 & ~num5);
-                byte byte6 = (byte)(num2 & 0xFF);
-                byte byte7 = (byte)(num2 >> 8);
-                SendCommand(0, 248, 9, 8, byte7, byte6, 0, 0);
+                ushort ledBit = (ushort)(1 << j);
+                ledMask = (ushort)(ledMask & ~ledBit);
+                byte lowByte = (byte)(ledMask & 0xFF);
+                byte highByte = (byte)(ledMask >> 8);
+                SendCommand(0, 248, 9, 8, highByte, lowByte, 0, 0);
                 Thread.Sleep(50);
             }
         }
@@ -738,26 +736,26 @@ namespace SOLSALIO
         public void Wheel7SegmentDisplayTest()
         {
             SendCommand(0, 248, 9, 1, 2, 0, 0, 0);
-            int num = 0;
-            for (int num2 = 7; num2 >= 0; num2--)
+            int segments = 0;
+            for (int bit = 7; bit >= 0; bit--)
             {
-                num += (int)Math.Pow(2.0, num2);
+                segments += (int)Math.Pow(2.0, bit);
                 Thread.Sleep(78);
-                SendCommand(0, 248, 9, 1, 2, (byte)num, 0, 0);
+                SendCommand(0, 248, 9, 1, 2, (byte)segments, 0, 0);
             }
-            num = 0;
-            for (int num3 = 7; num3 >= 0; num3--)
+            segments = 0;
+            for (int bit = 7; bit >= 0; bit--)
             {
-                num += (int)Math.Pow(2.0, num3);
+                segments += (int)Math.Pow(2.0, bit);
                 Thread.Sleep(78);
-                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, (byte)num, 0);
+                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, (byte)segments, 0);
             }
-            num = 0;
-            for (int num4 = 7; num4 >= 0; num4--)
+            segments = 0;
+            for (int bit = 7; bit >= 0; bit--)
             {
-                num += (int)Math.Pow(2.0, num4);
+                segments += (int)Math.Pow(2.0, bit);
                 Thread.Sleep(78);
-                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, byte.MaxValue, (byte)num);
+                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, byte.MaxValue, (byte)segments);
             }
             for (int i = 0; i < 3; i++)
             {
@@ -768,23 +766,23 @@ namespace SOLSALIO
                 SendCommand(0, 248, 9, 1, 2, byte.MaxValue, byte.MaxValue, byte.MaxValue);
                 Thread.Sleep(110);
             }
-            for (int num5 = 7; num5 >= 0; num5--)
+            for (int bit = 7; bit >= 0; bit--)
             {
                 Thread.Sleep(78);
-                num = (int)Math.Pow(2.0, num5) - 1;
-                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, byte.MaxValue, (byte)num);
+                segments = (int)Math.Pow(2.0, bit) - 1;
+                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, byte.MaxValue, (byte)segments);
             }
-            for (int num6 = 7; num6 >= 0; num6--)
+            for (int bit = 7; bit >= 0; bit--)
             {
                 Thread.Sleep(78);
-                num = (int)Math.Pow(2.0, num6) - 1;
-                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, (byte)num, 0);
+                segments = (int)Math.Pow(2.0, bit) - 1;
+                SendCommand(0, 248, 9, 1, 2, byte.MaxValue, (byte)segments, 0);
             }
-            for (int num7 = 7; num7 >= 0; num7--)
+            for (int bit = 7; bit >= 0; bit--)
             {
                 Thread.Sleep(78);
-                num = (int)Math.Pow(2.0, num7) - 1;
-                SendCommand(0, 248, 9, 1, 2, (byte)num, 0, 0);
+                segments = (int)Math.Pow(2.0, bit) - 1;
+                SendCommand(0, 248, 9, 1, 2, (byte)segments, 0, 0);
             }
         }
 
@@ -802,13 +800,13 @@ namespace SOLSALIO
             try
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
-                if (m_iRimType != fW_FILTER_USB_RIMTYPE)
+                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
+                if (m_iRimType != rimType)
                 {
                     RetrieveSettingsFromRegistry();
                     // RetrieveSettingsFromRegistry has already set this same value; the assignment
                     // repeats it.
-                    m_iRimType = fW_FILTER_USB_RIMTYPE;
+                    m_iRimType = rimType;
                     return true;
                 }
             }
@@ -833,8 +831,8 @@ namespace SOLSALIO
             try
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-                FW_FILTER_USB_RIMTYPE fW_FILTER_USB_RIMTYPE = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
-                if (m_iRimType != fW_FILTER_USB_RIMTYPE)
+                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
+                if (m_iRimType != rimType)
                 {
                     return true;
                 }
