@@ -267,7 +267,7 @@ namespace SOLSALIO
         /// </summary>
         public void ReloadRegistrySettings()
         {
-            if (!(m_RegistryHardwareKeyName == ""))
+            if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
                 m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue("WheelRotation"));
@@ -417,18 +417,16 @@ namespace SOLSALIO
         /// </summary>
         public bool UpdateCombinedPedals(uint val)
         {
-            bool result = true;
             m_CombinedPedals = val;
             RegistrySettingsSet("CombinedPedals", Convert.ToInt32(val));
-            return result;
+            return true;
         }
 
         public bool UpdateMSS2TSP(uint val)
         {
-            bool result = true;
             m_MSS2TSP = val;
             RegistrySettingsSet("ShifterPaddlesAs2GS", Convert.ToInt32(val));
-            return result;
+            return true;
         }
 
         /// <summary>
@@ -557,14 +555,13 @@ namespace SOLSALIO
         /// </summary>
         public bool UpdateFFBSettings(bool bEnable, int iOverallStrength, int iDamperStrength, int iSpringStrength, int iConstantStrength, bool AllowGames)
         {
-            bool result = true;
             RegistrySettingsSet("EnableFFB", Convert.ToInt32(bEnable));
             RegistrySettingsSet("OverallStrength", iOverallStrength);
             RegistrySettingsSet("DampeningStrength", iDamperStrength);
             RegistrySettingsSet("SpringStrength", iSpringStrength);
             RegistrySettingsSet("ConstantStrength", iConstantStrength);
             RegistrySettingsSet("AllowGamesToModifyFFB", Convert.ToInt32(AllowGames));
-            return result;
+            return true;
         }
 
         /// <summary>
@@ -580,7 +577,7 @@ namespace SOLSALIO
 
         private void RegistrySettingsSet(string sValueName, int iValue)
         {
-            if (!(m_RegistryHardwareKeyName == ""))
+            if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
                 registryKey.SetValue(sValueName, iValue);
@@ -593,7 +590,7 @@ namespace SOLSALIO
         /// </summary>
         public void SetWheelRotation(int iValue)
         {
-            if (!(m_RegistryHardwareKeyName == ""))
+            if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
                 registryKey.SetValue("WheelRotation", iValue);
@@ -856,7 +853,7 @@ namespace SOLSALIO
         /// </summary>
         private void RegistrySettingsSetObjVal(string sValueName, object iValue)
         {
-            if (!(m_RegistryHardwareKeyName == ""))
+            if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
                 registryKey.SetValue(sValueName, iValue);
@@ -868,10 +865,9 @@ namespace SOLSALIO
         /// </summary>
         public bool UpdateMouseSetting(byte[] val)
         {
-            bool result = true;
             m_MouseSetting = val;
             RegistrySettingsSetObjVal("CSWRBMWMouseSettings", val);
-            return result;
+            return true;
         }
 
         public void DeviceReload()
