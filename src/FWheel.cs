@@ -270,7 +270,7 @@ namespace SOLSALIO
             if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-                m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue("WheelRotation"));
+                m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue(FWConstants.REG_VALUE_WHEEL_ROTATION));
             }
         }
 
@@ -286,9 +286,9 @@ namespace SOLSALIO
                 return;
             }
             using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-            m_iRimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
-            m_iWheelType = (FW_FILTER_USB_WHEELTYPE)registryKey.GetValue("WheelType");
-            m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue("WheelRotation"));
+            m_iRimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue(FWConstants.REG_VALUE_RIM_TYPE);
+            m_iWheelType = (FW_FILTER_USB_WHEELTYPE)registryKey.GetValue(FWConstants.REG_VALUE_WHEEL_TYPE);
+            m_nWheelRotation = Convert.ToUInt32(registryKey.GetValue(FWConstants.REG_VALUE_WHEEL_ROTATION));
             m_CombinedPedals = Convert.ToUInt32(registryKey.GetValue("CombinedPedals"));
             m_MSS2TSP = Convert.ToUInt32(registryKey.GetValue("ShifterPaddlesAs2GS"));
             m_MouseSetting = (byte[])registryKey.GetValue("CSWRBMWMouseSettings");
@@ -500,7 +500,7 @@ namespace SOLSALIO
                 result = Win32.DeviceIoControl(deviceHandle, FWConstants.IOCTL_FW_FILTER_USB_REGISTRY_HARDWARE_KEYNAME_GET, IntPtr.Zero, 0u, outBuffer, (uint)Marshal.SizeOf(keyNameInfo), ref bytesReturned, IntPtr.Zero);
                 if (result)
                 {
-                    m_RegistryHardwareKeyName = ((FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET)Marshal.PtrToStructure(outBuffer, typeof(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET))).Name.Substring("\\REGISTRY\\MACHINE\\".Length);
+                    m_RegistryHardwareKeyName = ((FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET)Marshal.PtrToStructure(outBuffer, typeof(FW_FILTER_USB_IOCTLINFO_REGISTRY_HARDWARE_KEYNAME_GET))).Name.Substring(FWConstants.REG_KEY_LOCAL_MACHINE.Length);
                 }
                 CDORelease();
                 Marshal.FreeHGlobal(outBuffer);
@@ -555,12 +555,12 @@ namespace SOLSALIO
         /// </summary>
         public bool UpdateFFBSettings(bool bEnable, int iOverallStrength, int iDamperStrength, int iSpringStrength, int iConstantStrength, bool AllowGames)
         {
-            RegistrySettingsSet("EnableFFB", Convert.ToInt32(bEnable));
-            RegistrySettingsSet("OverallStrength", iOverallStrength);
-            RegistrySettingsSet("DampeningStrength", iDamperStrength);
-            RegistrySettingsSet("SpringStrength", iSpringStrength);
-            RegistrySettingsSet("ConstantStrength", iConstantStrength);
-            RegistrySettingsSet("AllowGamesToModifyFFB", Convert.ToInt32(AllowGames));
+            RegistrySettingsSet(FWConstants.REG_VALUE_ENABLE_FFB, Convert.ToInt32(bEnable));
+            RegistrySettingsSet(FWConstants.REG_VALUE_OVERALL_STRENGTH, iOverallStrength);
+            RegistrySettingsSet(FWConstants.REG_VALUE_DAMPER_STRENGTH, iDamperStrength);
+            RegistrySettingsSet(FWConstants.REG_VALUE_SPRING_STRENGTH, iSpringStrength);
+            RegistrySettingsSet(FWConstants.REG_VALUE_CONSTANT_STRENGTH, iConstantStrength);
+            RegistrySettingsSet(FWConstants.REG_VALUE_ALLOW_GAMES, Convert.ToInt32(AllowGames));
             return true;
         }
 
@@ -571,7 +571,7 @@ namespace SOLSALIO
         public bool UpdateWheelRotation(uint RotationVal)
         {
             m_nWheelRotation = RotationVal;
-            RegistrySettingsSet("WheelRotation", Convert.ToInt32(RotationVal));
+            RegistrySettingsSet(FWConstants.REG_VALUE_WHEEL_ROTATION, Convert.ToInt32(RotationVal));
             return true;
         }
 
@@ -593,7 +593,7 @@ namespace SOLSALIO
             if (m_RegistryHardwareKeyName != "")
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName, writable: true);
-                registryKey.SetValue("WheelRotation", iValue);
+                registryKey.SetValue(FWConstants.REG_VALUE_WHEEL_ROTATION, iValue);
                 ControlDeviceRegistryReload();
             }
         }
@@ -797,7 +797,7 @@ namespace SOLSALIO
             try
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
+                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue(FWConstants.REG_VALUE_RIM_TYPE);
                 if (m_iRimType != rimType)
                 {
                     RetrieveSettingsFromRegistry();
@@ -828,7 +828,7 @@ namespace SOLSALIO
             try
             {
                 using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(m_RegistryHardwareKeyName);
-                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue("RimType");
+                FW_FILTER_USB_RIMTYPE rimType = (FW_FILTER_USB_RIMTYPE)registryKey.GetValue(FWConstants.REG_VALUE_RIM_TYPE);
                 if (m_iRimType != rimType)
                 {
                     return true;
