@@ -209,22 +209,22 @@ namespace SOLSALIO
         void GetDeviceStateRaw(ref byte[] deviceStateRaw)
         {
             // Power Warning Level
-            bmsg.fan_stage = (byte)deviceStateRaw[8];
-            bmsg.power_limit = (byte)deviceStateRaw[9];
+            bmsg.fan_stage = deviceStateRaw[8];
+            bmsg.power_limit = deviceStateRaw[9];
 
             // NTC(load)
-            byte l_lowByte = (byte)deviceStateRaw[10];
-            byte l_highByte = (byte)deviceStateRaw[11];
+            byte l_lowByte = deviceStateRaw[10];
+            byte l_highByte = deviceStateRaw[11];
             // Little-endian: byte 10 is low and byte 11 is high. A set top bit gives a negative
             // short.
             bmsg.analog = (short)(l_lowByte | (l_highByte << 8));
 
-            bmsg.i2c = (byte)deviceStateRaw[12];
+            bmsg.i2c = deviceStateRaw[12];
 
             // This pair runs the other way from the rest of the report: byte 14 is low and byte 13
             // is high.
-            l_lowByte = (byte)deviceStateRaw[14];
-            l_highByte = (byte)deviceStateRaw[13];
+            l_lowByte = deviceStateRaw[14];
+            l_highByte = deviceStateRaw[13];
             bmsg.threshold_offset_High = (sbyte)(l_highByte);
             bmsg.threshold_offset_Low = (sbyte)(l_lowByte);
             bmsg.threshold_offset = (short)(l_lowByte | (l_highByte << 8));
@@ -376,8 +376,8 @@ namespace SOLSALIO
 
             // The D-pad is the low four bits of byte 1. Bits 4..7 of that byte are read above as
             // buttons 3, 4, 6 and 8.
-            bmsg.Dpad = (int)(deviceStateRaw[1] & 0x0F);
-            bmsg.HShifter = (int)(deviceStateRaw[29] & ~0x10);
+            bmsg.Dpad = deviceStateRaw[1] & 0x0F;
+            bmsg.HShifter = deviceStateRaw[29] & ~0x10;
 
 
 
@@ -677,8 +677,8 @@ namespace SOLSALIO
                 Mousesettings.btnSetDefaultButtonSetting.Click += btnSetDefaultButtonSetting_Click;
                 // The trackbar maximum must equal iWheelRotation for the angle offset in
                 // tmrPoll_Tick to fit.
-                SETTINGS.trackBarSteerVal.Value = (double)iWheelRotation;
-                funcationTest.trackBarAngle.Maximum = (double)iWheelRotation;
+                SETTINGS.trackBarSteerVal.Value = iWheelRotation;
+                funcationTest.trackBarAngle.Maximum = iWheelRotation;
                 funcationTest.trackBarAngle.Minimum = 0;
 
                 funcationTest.progressBaLrot.Maximum = 100;
